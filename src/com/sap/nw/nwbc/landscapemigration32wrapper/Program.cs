@@ -31,7 +31,7 @@ namespace com.sap.nw.nwbc.landscapemigration32wrapper
             }
 
             string sapGuiPath = args[0]; // e.g.: c:/SAP/FrontEnd/SAPGUI
-            string migratonToolPath = System.IO.Path.Combine(sapGuiPath, MigrationToolDll); // c:/SAP/FrontEnd/SAPGUI/landscape_migration.dll
+            string migrationToolPath = System.IO.Path.Combine(sapGuiPath, MigrationToolDll); // c:/SAP/FrontEnd/SAPGUI/landscape_migration.dll
 
             Console.WriteLine("Started LandscapeMigration32Wrapper.exe with following SAP GUI installation path: " + sapGuiPath);
 
@@ -47,10 +47,10 @@ namespace com.sap.nw.nwbc.landscapemigration32wrapper
                  */
                 Win32.SetDllDirectory(sapGuiPath);
 
-                Console.WriteLine("Try to load the landscape migration DLL from here: " + migratonToolPath);
+                Console.WriteLine("Try to load the landscape migration DLL from here: " + migrationToolPath);
 
                 // C# doesn't provide an API for dynamic loading of a DLL, so we need to use old-school Win32 APIs
-                IntPtr landscapeMigrationToolModule = Win32.LoadLibrary(migratonToolPath);
+                IntPtr landscapeMigrationToolModule = Win32.LoadLibrary(migrationToolPath);
 
                 if (landscapeMigrationToolModule == IntPtr.Zero)
                 {
